@@ -1,0 +1,21 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+class FingerData
+{
+    public Vector3 averageLocalDelta;
+
+    public FingerData()
+    {
+        averageLocalDelta = Vector3.zero;
+    }
+}
+
+public class SlimeCaptureFrame
+{
+    /// <summary>
+    /// Pairs a captured texture with the finger positions taken at the same moment.
+    /// </summary>
+    public Texture2D tx;
+    public List<Vector3> fingers;
+}
