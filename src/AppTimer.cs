@@ -1,7 +1,5 @@
 using System;
-using DG.Tweening;
 using System.Collections.Generic;
-using FirebaseWrapper;
 using ModelData;
 using UnityEngine;
 

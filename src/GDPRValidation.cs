@@ -5,7 +5,7 @@ using UnityEngine.Networking;
 
 public static class GDPRValidation
 {
-    private static string baseUrl = "https://adservice.google.com/getconfig/pubvendors";
+    public static string baseUrl = "https://adservice.google.com/getconfig/pubvendors";
     private static string platform = "android";
     
     private static IEnumerator AdMobGDPRRequest(string publisherId, Action<bool, string> _callback)

@@ -104,6 +104,8 @@ public class GiftCreator : MonoBehaviour {
 			bottomImg.color = c;
 			yield return null;
 		} while (Time.time < startTime + duration);
+		topImg.color = color;
+		bottomImg.color = color;
 	}
 
 	public void OnChangeRibbonColorNext() {
