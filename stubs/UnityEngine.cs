@@ -114,7 +114,7 @@ namespace UnityEngine {
 			starting = new List<MonoBehaviour>();
 			starts.ForEach(b => Call(b, "Start"));
 			foreach (var coroutine in coroutines)
-				if (!coroutine.done && !IsWaiting(coroutine.routine.Current)) Step(coroutine);
+				if (!IsWaiting(coroutine.routine.Current)) Step(coroutine);
 			running.RemoveAll(c => c.done);
 		}
 
