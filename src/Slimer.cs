@@ -73,6 +73,9 @@ public class Slimer : MonoBehaviour {
 	/// Makes the saved slime of that name the current one (none for a null name) and shows it in play mode.
 	/// </summary>
 	public void OnChangeSlime(string name) {
+		// A slime chosen in play mode is the state that an activity's cancel returns to.
+		if (mainUI.activeSelf)
+			previousSlimeName = name;
 		var data = name == null ? new SlimeData() : SlimeStorage.Load(name);
 		slimeName = name;
 		slimeUUID = data.uuid;

@@ -57,7 +57,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void BadLinkShowsUnableToOpenAndKeepsTheSavedSlime() {
+	public void BadLinkOrCancelKeepsTheSavedSlime() {
 		var folder = NewFolder();
 		var creator = Program.MakeGift(folder, "Mine", Red, Blue);
 		var slimer = creator.GetComponent<Slimer>();
@@ -72,6 +72,11 @@ public class JobTests {
 			Assert.Equal(uuid, slimer.slimeUUID);
 			Assert.Equal(2, slimer.slimes.Count);
 		}
+		var reciever = Program.BuildScene(folder).GetComponent<GiftReciever>();
+		reciever.Init(new Uri(link));
+		reciever.OnCancel();
+		Assert.False(Program.Find("GiftRecievePanel").activeSelf);
+		Assert.Equal(uuid, reciever.GetComponent<Slimer>().slimeUUID);
 	}
 
 	static (bool, string) Gdpr(int status, string body) {
