@@ -131,6 +131,13 @@ public static class Program {
 		return ColorUtility.TryParseHtmlString("#" + rrggbb, out var color) ? color : throw new ArgumentException("Not an RRGGBB colour: " + rrggbb);
 	}
 
+	/// <summary>
+	/// The notification's text while it shows, else null.
+	/// </summary>
+	public static string Notification() {
+		return Find("NotificationPanel").activeSelf ? Find("NotificationText").GetComponent<Text>().text : null;
+	}
+
 	static string Hex(string panel, string image) {
 		return ColorUtility.ToHtmlStringRGB(Find(panel, image).GetComponent<Image>().color);
 	}
@@ -144,7 +151,7 @@ public static class Program {
 			return 0;
 		case "open" when args.Length == 3:
 			var slimer = OpenGift(args[1], args[2]).GetComponent<Slimer>();
-			Console.WriteLine("Notification: " + (Find("NotificationPanel").activeSelf ? Find("NotificationText").GetComponent<Text>().text : "none"));
+			Console.WriteLine("Notification: " + (Notification() ?? "none"));
 			Console.WriteLine("Gift panel: " + (Find("GiftRecievePanel").activeSelf ? "shown" : "hidden") + ", open box: " + (Find("OpenBoxPanel").activeSelf ? "shown" : "hidden"));
 			Console.WriteLine("Label: " + Find("SlimeLabel").GetComponent<Text>().text);
 			Console.WriteLine("Box colour: " + Hex("GiftRecievePanel", "BoxImageTop") + ", ribbon colour: " + Hex("GiftRecievePanel", "RibbonImageTop"));

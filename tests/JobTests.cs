@@ -15,7 +15,6 @@ public class JobTests {
 
 	static string NewFolder() => Directory.CreateTempSubdirectory().FullName;
 	static Color ColorOf(string panel, string image) => Program.Find(panel, image).GetComponent<Image>().color;
-	static string Notification() => Program.Find("NotificationPanel").activeSelf ? Program.Find("NotificationText").GetComponent<Text>().text : null;
 
 	[Fact]
 	public void GiftLinkCarriesPickedColoursAndLabelAndIsShortenedUnguessably() {
@@ -52,7 +51,7 @@ public class JobTests {
 		Assert.Equal(uuid, reciever.GetComponent<Slimer>().slimeUUID);
 
 		var slimer = Program.OpenGift(friend, creator.CreateLongGiftLink()).GetComponent<Slimer>();
-		Assert.StartsWith("Opening Gift", Notification());
+		Assert.StartsWith("Opening Gift", Program.Notification());
 		Assert.Equal(uuid, Assert.Single(slimer.slimes).uuid);
 	}
 
@@ -68,7 +67,7 @@ public class JobTests {
 		var noUuid = creator.CreateLongGiftLink();
 		foreach (var bad in new[] { link.Replace("v=2.1.0", "v=2.0.9"), link.Replace("cb=FF0000", "cb=FF00GG"), noUuid }) {
 			slimer = Program.OpenGift(folder, bad).GetComponent<Slimer>();
-			Assert.StartsWith("Unable to open gift", Notification());
+			Assert.StartsWith("Unable to open gift", Program.Notification());
 			Assert.Equal(uuid, slimer.slimeUUID);
 			Assert.Equal(2, slimer.slimes.Count);
 		}
