@@ -12,7 +12,7 @@ public static class GDPRValidation
     {
         string adMobFullUrl = baseUrl + "?es=2&plat=" + platform + "&v=1.0.5&pubs=" + publisherId;
 
-        UnityWebRequest uwr = UnityWebRequest.Get(adMobFullUrl);
+        using UnityWebRequest uwr = UnityWebRequest.Get(adMobFullUrl);
         uwr.timeout = 30; //This is needed because adservice takes a long time to load first time
 
         // The yield stays outside the try because C# forbids yield return inside a try block that

@@ -216,7 +216,7 @@ namespace UnityEngine.Networking {
 	/// <summary>
 	/// A real GET through HttpClient; the coroutine that yields SendWebRequest() goes on once it is done.
 	/// </summary>
-	public class UnityWebRequest {
+	public class UnityWebRequest : IDisposable {
 		string url;
 		public int timeout;
 		public bool isNetworkError, isHttpError;
@@ -244,5 +244,8 @@ namespace UnityEngine.Networking {
 			}
 			operation.isDone = true;
 		}
+
+		// Holds nothing native: each send releases its own HttpClient.
+		public void Dispose() { }
 	}
 }
