@@ -11,11 +11,11 @@ class FingerData
     }
 }
 
+/// <summary>
+/// Pairs a captured texture with the finger positions taken at the same moment.
+/// </summary>
 public class SlimeCaptureFrame
 {
-    /// <summary>
-    /// Pairs a captured texture with the finger positions taken at the same moment.
-    /// </summary>
     public Texture2D tx;
     public List<Vector3> fingers;
 }
