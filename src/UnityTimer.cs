@@ -39,7 +39,7 @@ public class UnityTimer
             lastDuration = Time.realtimeSinceStartup - now;
             // Each call advances now by exactly what it measured, so successive calls split time
             // without gaps. With now at 1.0, calls at 2.0 and 3.5 return 1.0 and 1.5.
-            now = lastDuration + now;
+            now += lastDuration;
             return lastDuration;
         }
     }
