@@ -155,14 +155,14 @@ public class GiftCreator : MonoBehaviour {
 		var longLinkUrl = CreateLongGiftLink();
 
 		DynamicLinkComponents components =
-		   new DynamicLinkComponents(new System.Uri(longLinkUrl), "ixtetec.page.link") {
+		   new DynamicLinkComponents(new Uri(longLinkUrl), "ixtetec.page.link") {
 			   IOSParameters = new IOSParameters("com.ixtetec.slime"),
 			   AndroidParameters = new AndroidParameters("com.ixtetec.slime"),
 			   SocialMetaTagParameters =
 			   new SocialMetaTagParameters {
 				   Title = "Super Slime Simulator",
 				   Description = "Click here to see my slime gift!",
-				   ImageUrl = new System.Uri("http://ixtetec.com/slime/logo2.png")
+				   ImageUrl = new Uri("http://ixtetec.com/slime/logo2.png")
 			   },
 		   };
 		Debug.Log(">>>>>>>>>>>>> final: " + components.LongDynamicLink.AbsoluteUri.Length + " > " + components.LongDynamicLink);
