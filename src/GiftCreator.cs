@@ -137,7 +137,7 @@ public class GiftCreator : MonoBehaviour {
 	/// </summary>
 	public string CreateLongGiftLink() {
 		var giftData = SlimeStorage.GetBase64CompressedSlimeData(slimer.slimeName);
-		string newUrl = string.Concat(
+		return string.Concat(
 			"http://ixtetec.com/slime",
 			"?v=", SlimeStorage.VerToStr(SlimeStorage.currentVersion),
 			"&t=gift",
@@ -147,8 +147,6 @@ public class GiftCreator : MonoBehaviour {
 			"&cr=", Uri.EscapeDataString(ColorUtility.ToHtmlStringRGB(ribbonColor)),
 			"&d=", Uri.EscapeDataString(giftData)
 		);
-
-		return newUrl;
 	}
 
 	void CreateGiftDynamicLink() {
